@@ -23,6 +23,10 @@ namespace UsbLibrary
         /// </summary>
         private static readonly Queue<KeyValuePair<DateTime, byte[]>> arrPending = new Queue<KeyValuePair<DateTime, byte[]>>();
         private static int nLastHandle;
+        /// <summary>
+        /// Blocks written to 15693 cards: UID and block number, then the block's 4 bytes in hex.
+        /// </summary>
+        private static readonly Dictionary<string, string> arrBlocks = new Dictionary<string, string>();
 
         private static bool Plugged()
         {
@@ -104,7 +108,8 @@ namespace UsbLibrary
         }
 
         /// <summary>
-        /// Blocks until the next reply is due, and fails once the reader is unplugged.
+        /// Blocks until the next reply is due, and fails once the reader is unplugged, which drops
+        /// the replies not yet sent.
         /// </summary>
         public static bool ReadFile(IntPtr hFile, byte[] lpBuffer, uint nBytesToRead, out uint nBytesRead, IntPtr lpOverlapped)
         {
@@ -123,6 +128,7 @@ namespace UsbLibrary
                     }
                     Monitor.Wait(oLock, 5);
                 }
+                arrPending.Clear();
             }
             return false;
         }
@@ -144,15 +150,12 @@ namespace UsbLibrary
                 return false;
             }
             Log("command", lpBuffer);
-            int nDelay = 100;
-            foreach (string strLine in arrLines)
+            for (int i = 0; i < arrLines.Length; i++)
             {
-                string[] arrWords = strLine.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                if (arrWords.Length == 2 && arrWords[0] == "delay")
-                {
-                    nDelay = int.Parse(arrWords[1]);
-                }
+                arrLines[i] = string.Join(" ", arrLines[i].ToLower().Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries));
             }
+            string strDelay = Value(arrLines, "delay");
+            int nDelay = strDelay == null ? 100 : int.Parse(strDelay);
             lock (oLock)
             {
                 if (lpBuffer[4] == 0x69)
@@ -173,28 +176,127 @@ namespace UsbLibrary
         }
 
         /// <summary>
-        /// The reader's replies to a command.
+        /// The reader's replies to a command, from the cards and the peer on it. For class 44 the
+        /// payload starts at [9] ([8] holds a1 before the 15693 inventories d3 and d2). A listed
+        /// payload with no card to answer it gets the short reply 01 (fe for the peer wait);
+        /// anything else the short reply 00.
         /// </summary>
-        private static List<byte[]> Answer(byte[] arrCmd, string[] arrLines)
+        private static byte[][] Answer(byte[] arrCmd, string[] arrLines)
         {
-            List<byte[]> arrReplies = new List<byte[]>();
-            arrReplies.Add(Reply(arrCmd, 0x00, new byte[2]));
-            return arrReplies;
+            string strPayload = arrCmd[4] == 0x44 ? BitConverter.ToString(arrCmd, 9, arrCmd[6]).Replace("-", "").ToLower() : "";
+            string strId;
+            if (strPayload.StartsWith("a126"))
+            {
+                strId = Value(arrLines, "card 1");
+                if (strId != null)
+                {
+                    byte[] arrReply = Reply(arrCmd, 0x00, 9 + strId.Length / 2);
+                    arrReply[10] = (byte)(strId.Length == 8 ? 0x04 : 0x44);
+                    return new byte[][] { Put(arrReply, 16, strId) };
+                }
+            }
+            else if (strPayload.StartsWith("b1000003"))
+            {
+                strId = Value(arrLines, "card 2");
+                if (strId != null)
+                {
+                    return new byte[][] { Put(Reply(arrCmd, 0x00, 7), 10, strId) };
+                }
+            }
+            else if (strPayload == "d3" || strPayload == "d2")
+            {
+                strId = Value(arrLines, "card 3");
+                if (strId != null)
+                {
+                    return new byte[][] { Put(Reply(arrCmd, 0x00, 13), 12, strId) };
+                }
+            }
+            else if (strPayload.StartsWith("dd02000c") || strPayload.StartsWith("dd020081"))
+            {
+                strId = strPayload.StartsWith("dd02000c") ? Value(arrLines, "card 3") : strPayload.Substring(8, 16);
+                if (strId != null && Array.IndexOf(arrLines, "card 3 " + strId) >= 0)
+                {
+                    return new byte[][] { Put(Reply(arrCmd, 0x00, 12), 9, strId) };
+                }
+            }
+            else if (strPayload.StartsWith("d800"))
+            {
+                // d8 00, the card's UID, the block number and its 4 bytes.
+                if (Array.IndexOf(arrLines, "card 3 " + strPayload.Substring(4, 16)) >= 0)
+                {
+                    arrBlocks[strPayload.Substring(4, 18)] = strPayload.Substring(22, 8);
+                    return new byte[][] { Reply(arrCmd, 0x00, 2) };
+                }
+            }
+            else if (strPayload.StartsWith("f10fffff02"))
+            {
+                // IDm in the first report, PMm (all zero) in the second; [8] of the first holds
+                // the two reports' lengths added up.
+                strId = Value(arrLines, "card 4");
+                if (strId != null)
+                {
+                    byte[] arrFirst = Put(Reply(arrCmd, 0x00, 10), 9, strId);
+                    byte[] arrSecond = Reply(arrCmd, 0x00, 8);
+                    arrFirst[8] = (byte)(arrFirst[2] + arrSecond[2]);
+                    return new byte[][] { arrFirst, arrSecond };
+                }
+            }
+            else if (strPayload.StartsWith("c00101") || strPayload.StartsWith("c00100"))
+            {
+                strId = Value(arrLines, "peer");
+                if (strId != null)
+                {
+                    return new byte[][] { Put(Reply(arrCmd, 0x00, 8), 0x0c, strId) };
+                }
+                return new byte[][] { Reply(arrCmd, 0xfe, 2) };
+            }
+            else
+            {
+                return new byte[][] { Reply(arrCmd, 0x00, 2) };
+            }
+            return new byte[][] { Reply(arrCmd, 0x01, 2) };
         }
 
         /// <summary>
         /// [1] the command's sequence byte, [2] the length counted from byte 4, [4] the command's
-        /// class, [6] the status, data from [7]. Two zero data bytes make the short reply.
+        /// class, [6] the status, then nDataLength zero data bytes from [7]; 2 makes the short
+        /// reply.
         /// </summary>
-        private static byte[] Reply(byte[] arrCmd, byte nStatus, byte[] arrData)
+        private static byte[] Reply(byte[] arrCmd, byte nStatus, int nDataLength)
         {
             byte[] arrReply = new byte[ReportLength];
             arrReply[1] = arrCmd[1];
-            arrReply[2] = (byte)(3 + arrData.Length);
+            arrReply[2] = (byte)(3 + nDataLength);
             arrReply[4] = arrCmd[4];
             arrReply[6] = nStatus;
-            Array.Copy(arrData, 0, arrReply, 7, arrData.Length);
             return arrReply;
+        }
+
+        /// <summary>
+        /// Writes the hex bytes into the reply from nIndex on.
+        /// </summary>
+        private static byte[] Put(byte[] arrReply, int nIndex, string strHex)
+        {
+            for (int i = 0; i < strHex.Length / 2; i++)
+            {
+                arrReply[nIndex + i] = Convert.ToByte(strHex.Substring(2 * i, 2), 16);
+            }
+            return arrReply;
+        }
+
+        /// <summary>
+        /// What follows the key in the first line of the reader file that begins with it.
+        /// </summary>
+        private static string Value(string[] arrLines, string strKey)
+        {
+            foreach (string strLine in arrLines)
+            {
+                if (strLine.StartsWith(strKey + " "))
+                {
+                    return strLine.Substring(strKey.Length + 1);
+                }
+            }
+            return null;
         }
 
         private static void Log(string strWhat, byte[] arrReport)
