@@ -75,14 +75,16 @@ namespace UsbLibrary
             retKEY = "";
         }
         /// <summary>
-        /// tag0 is a tagType bit mask. on starts the find sequence at 0x100, and off jumps to
-        /// 0x200, which has no case in doTimer, so nothing more is sent.
+        /// tag0 is a tagType bit mask. on starts the find sequence at 0x100 from the first
+        /// requested standard, and off jumps to 0x200, which has no case in doTimer, so nothing
+        /// more is sent.
         /// </summary>
         public void find(bool on, int tag0)
         {
             tag = (tagType)tag0;
             if (on)
             {
+                tag_type = 0;
                 cmd_index = 0x100;
             }
             else

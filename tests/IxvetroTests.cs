@@ -60,6 +60,17 @@ namespace Tests
         }
 
         [Fact]
+        public void AnotherFindStartsFromItsFirstRequestedStandard()
+        {
+            using (Session session = Find(4, "card 2 1a2b3c4d", "card 3 " + Card15693))
+            {
+                Assert.True(session.WaitFor(() => session.Results.Contains("3," + Card15693)));
+                session.Do(reader => reader.find(true, 2));
+                Assert.True(session.WaitFor(() => session.Results.Contains("2,1a2b3c4d")));
+            }
+        }
+
+        [Fact]
         public void FindPollsFelicaAndMovesOnOnceBothPartsOfItsReplyAreIn()
         {
             using (Session session = Find(8, "card 4 0102030405060708"))
