@@ -70,7 +70,6 @@ namespace UsbLibrary
         {
             Guid gHid;
             HidD_GetHidGuid(out gHid);
-            oInterfaceData.InterfaceClassGuid = gClass;
             return gClass == gHid && nIndex == 0 && Plugged();
         }
 
