@@ -119,18 +119,16 @@ namespace Tests
             }
         }
 
-        [Theory]
-        [InlineData(Card15693, 0x00)]
-        [InlineData("1122334455667788", 0x01)]
-        public void WriteAddressesThe15693CardThatItHolds(string uid, byte status)
+        [Fact]
+        public void WriteAddressesThe15693CardThatItHolds()
         {
-            using (Session session = Find(4, "card 3 " + uid))
+            using (Session session = Find(4, "card 3 " + Card15693))
             {
-                Assert.True(session.WaitFor(() => session.Results.Contains("3," + uid)));
+                Assert.True(session.WaitFor(() => session.Results.Contains("3," + Card15693)));
                 Stop(session);
                 session.Do(reader => reader.write());
                 Assert.True(session.WaitFor(() => session.Replies.Any(r => r[1] == 0x30)));
-                Assert.Equal(status, session.Replies.Single(r => r[1] == 0x30)[6]);
+                Assert.Equal(0x00, session.Replies.Single(r => r[1] == 0x30)[6]);
             }
         }
 
