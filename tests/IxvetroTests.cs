@@ -29,6 +29,17 @@ namespace Tests
             session.Do(reader => session.Results.Clear());
         }
 
+        /// <summary>
+        /// The session after a 15693 find and a stop, which read and write follow.
+        /// </summary>
+        private static Session Find15693AndStop()
+        {
+            Session session = Find(4, "card 3 " + Card15693);
+            Assert.True(session.WaitFor(() => session.Results.Contains("3," + Card15693)));
+            Stop(session);
+            return session;
+        }
+
         [Theory]
         [InlineData("04a1b2c3")]
         [InlineData("04a1b2c3d4e5f6")]
@@ -108,10 +119,8 @@ namespace Tests
         [Fact]
         public void ReadReturnsThe15693UidOnce()
         {
-            using (Session session = Find(4, "card 3 " + Card15693))
+            using (Session session = Find15693AndStop())
             {
-                Assert.True(session.WaitFor(() => session.Results.Contains("3," + Card15693)));
-                Stop(session);
                 session.Do(reader => reader.read());
                 Assert.True(session.WaitFor(() => session.Results.Contains("3," + Card15693)));
                 Thread.Sleep(1000);
@@ -122,10 +131,8 @@ namespace Tests
         [Fact]
         public void WriteAddressesThe15693CardThatItHolds()
         {
-            using (Session session = Find(4, "card 3 " + Card15693))
+            using (Session session = Find15693AndStop())
             {
-                Assert.True(session.WaitFor(() => session.Results.Contains("3," + Card15693)));
-                Stop(session);
                 session.Do(reader => reader.write());
                 Assert.True(session.WaitFor(() => session.Replies.Any(r => r[1] == 0x30)));
                 Assert.Equal(0x00, session.Replies.Single(r => r[1] == 0x30)[6]);
