@@ -102,9 +102,9 @@ namespace UsbLibrary
         }
 
         /// <summary>
-        /// Parses space-separated hex bytes and advances cmd_index before sending. A failed parse
-        /// or send is swallowed, so the index then stays where it was and the same step is retried
-        /// on the next tick.
+        /// Parses space-separated hex bytes, sends them and then advances cmd_index. A failed parse
+        /// or send, or no device to send to, is swallowed, so the index then stays where it was and
+        /// the same step is retried on the next tick.
         /// </summary>
         private void send(String cmd)
         {
@@ -124,13 +124,13 @@ namespace UsbLibrary
                         cmdInfo[i] = System.Convert.ToByte(temp);
                     }
                 }
-                cmd_index++;
                 // Picks the 64-bit device wrapper when running as a 64-bit process.
                 if (IntPtr.Size == 8)
                 {
                     if (usb.SpecifiedDevice64 != null)
                     {
                         usb.SpecifiedDevice64.SendData(cmdInfo);
+                        cmd_index++;
                     }
                 }
                 else
@@ -139,6 +139,7 @@ namespace UsbLibrary
                     if (usb.SpecifiedDevice != null)
                     {
                         usb.SpecifiedDevice.SendData(cmdInfo);
+                        cmd_index++;
                     }
                 }
             }

@@ -27,7 +27,7 @@ namespace Tests
         public string RemovedPath;
 
         private readonly object oLock = new object();
-        private readonly ManualResetEvent removed = new ManualResetEvent(false);
+        private readonly AutoResetEvent removed = new AutoResetEvent(false);
         private Timer timer;
 
         static Session()

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UsbLibrary;
 using Xunit;
@@ -11,6 +12,24 @@ namespace Tests
         {
             using (Session session = new Session())
             {
+                session.Do(reader => reader.doTimer());
+                Assert.True(session.WaitFor(() => session.Replies.Any(r => r[1] == 0x07 && r[4] == 0x01)));
+            }
+        }
+
+        [Fact]
+        public void AStepThatCouldNotBeSentGoesToTheReaderOnceItIsBack()
+        {
+            using (Session session = new Session())
+            {
+                // The first tick most likely finds the device still held and its write failing,
+                // the second finds it gone.
+                File.Delete(Session.ReaderFile);
+                session.Do(reader => reader.doTimer());
+                Assert.True(session.Unplug());
+                session.Do(reader => reader.doTimer());
+                Session.Plug();
+                Assert.True(session.Port.CheckDevicePresent());
                 session.Do(reader => reader.doTimer());
                 Assert.True(session.WaitFor(() => session.Replies.Any(r => r[1] == 0x07 && r[4] == 0x01)));
             }
