@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -137,13 +138,16 @@ namespace UsbLibrary
         }
 
         /// <summary>
-        /// Sends one output report; a failed write is left to the read thread, which sees the
+        /// Sends one output report; a failed write throws, and the read thread then sees the
         /// device gone.
         /// </summary>
         protected void Write(OutputReport64 oOutRep)
         {
             uint nWritten;
-            Win32Usb.WriteFile(m_hWrite, oOutRep.Buffer, (uint)oOutRep.Buffer.Length, out nWritten, IntPtr.Zero);
+            if (!Win32Usb.WriteFile(m_hWrite, oOutRep.Buffer, (uint)oOutRep.Buffer.Length, out nWritten, IntPtr.Zero))
+            {
+                throw new IOException("Write failed: " + m_sDevicePath);
+            }
         }
 
         public abstract InputReport64 CreateInputReport();
