@@ -23,8 +23,8 @@ namespace UsbLibrary
         private int pin;
 
         /// <summary>
-        /// 1 picks the c0 01 01 branch started at step 80 and 0 picks the c0 01 00 branch started
-        /// at step 0x56. This also changes which commands steps 0x70 and 81 use.
+        /// 1 picks the c0 01 01 branch started at step 0x50 and 0 picks the c0 01 00 branch started
+        /// at step 0x56. This also changes which commands steps 0x70 and 0x51 use.
         /// </summary>
         private int isC0112;
 
@@ -150,7 +150,7 @@ namespace UsbLibrary
         }
         /// <summary>
         /// Called for each reply. It returns "n," with the current tag_type, followed by the ID hex
-        /// when this reply carried one, and moves cmd_index to the next step. Indexes 76 and below
+        /// when this reply carried one, and moves cmd_index to the next step. Indexes 0x4c and below
         /// are never checked.
         /// </summary>
         public String parserUID(DataRecievedEventArgs args)
@@ -173,31 +173,31 @@ namespace UsbLibrary
             {
                 uid = "4,";
             }
-            if (cmd_index > 76)
+            if (cmd_index > 0x4c)
             {
                 // A reply with 05 00 44 in bytes 2-4 is a short status reply. It only moves the
                 // sequence on for the listed low steps.
                 if (args.data[2] == 0x05 && args.data[3] == 0 && args.data[4] == 0x44)
                 {
-                    if ((cmd_index < 80) || (cmd_index == 87) || (cmd_index == 89) ||
-                        (cmd_index == 113) || (cmd_index == 115) || (cmd_index == 117) || (cmd_index == 119)
-                        || (cmd_index == 121) || (cmd_index == 123))
+                    if ((cmd_index < 0x50) || (cmd_index == 0x57) || (cmd_index == 0x59) ||
+                        (cmd_index == 0x71) || (cmd_index == 0x73) || (cmd_index == 0x75) || (cmd_index == 0x77)
+                        || (cmd_index == 0x79) || (cmd_index == 0x7b))
                     {
-                        // Steps 89 and the odd ones from 113 to 123 end a pass and loop back to
-                        // restart at step 80.
-                        if (cmd_index == 89)
+                        // Steps 0x59 and the odd ones from 0x71 to 0x7b end a pass and loop back
+                        // to restart at step 0x50.
+                        if (cmd_index == 0x59)
                         {
-                            cmd_index = 80;
+                            cmd_index = 0x50;
                         }
-                        else if ((cmd_index == 113) || (cmd_index == 115) || (cmd_index == 117) || (cmd_index == 119)
-                                                             || (cmd_index == 121)
-                                                              || (cmd_index == 123))
+                        else if ((cmd_index == 0x71) || (cmd_index == 0x73) || (cmd_index == 0x75) || (cmd_index == 0x77)
+                                                             || (cmd_index == 0x79)
+                                                              || (cmd_index == 0x7b))
                         {
-                            cmd_index = 80;
+                            cmd_index = 0x50;
                         }
-                        else if ((cmd_index == 79) && (args.data[6] == 0xc4))
+                        else if ((cmd_index == 0x4f) && (args.data[6] == 0xc4))
                         {
-                            cmd_index = 86;
+                            cmd_index = 0x56;
                         }
                         else
                         {
@@ -375,12 +375,12 @@ namespace UsbLibrary
                     }
                     cmd_index++;
                 }
-                else if ((cmd_index == 81) && (args.data[2] < 61))
+                else if ((cmd_index == 0x51) && (args.data[2] < 61))
                 {
                     if (args.data[6] == 0xfe)
                     {
                         feCount++;
-                        // In c0 01 01 mode, an fe reply always re-sends step 80. In the other
+                        // In c0 01 01 mode, an fe reply always re-sends step 0x50. In the other
                         // mode, six fe replies in a row while there is no signal restart at 0x4c.
                         if (isC0112 == 1)
                         {
@@ -408,15 +408,15 @@ namespace UsbLibrary
                             if (args.data[2] == 0x24 || args.data[2] == 0x23)
                             {
                                 pin = 0;
-                                cmd_index = 112;
+                                cmd_index = 0x70;
                             }
                             else if (args.data[2] == 0x0a)
                             {
-                                cmd_index = 114;
+                                cmd_index = 0x72;
                             }
                             else if (args.data[2] == 0x09)
                             {
-                                cmd_index = 118;
+                                cmd_index = 0x76;
                             }
                             else if (args.data[2] == 0x0b)
                             {
@@ -424,7 +424,7 @@ namespace UsbLibrary
                                 if (isC0112 == 1)
                                 {
                                     // The first 0b reply while there is no signal sets FIND and
-                                    // runs the longer step 0x74 or 120. Later 0b replies use the
+                                    // runs the longer step 0x74 or 0x78. Later 0b replies use the
                                     // short step.
                                     if (state == STATE.NOSIGNAL)
                                     {
@@ -433,7 +433,7 @@ namespace UsbLibrary
                                     }
                                     else
                                     {
-                                        cmd_index = 112;
+                                        cmd_index = 0x70;
                                     }
                                 }
                                 else
@@ -441,7 +441,7 @@ namespace UsbLibrary
                                     if (state == STATE.NOSIGNAL)
                                     {
                                         state = STATE.FIND;
-                                        cmd_index = 120;
+                                        cmd_index = 0x78;
                                     }
                                     else
                                     {
@@ -454,7 +454,7 @@ namespace UsbLibrary
                                 pin = args.data[0x0c];
                                 if (isC0112 == 1)
                                 {
-                                    cmd_index = 112;
+                                    cmd_index = 0x70;
                                 }
                                 else
                                 {
@@ -464,26 +464,26 @@ namespace UsbLibrary
                         }
                     }
                 }
-                else if (((cmd_index == 81) && (args.data[2] == 0x3d)) && (args.data[3] == 0))
+                else if (((cmd_index == 0x51) && (args.data[2] == 0x3d)) && (args.data[3] == 0))
                 {
-                    // A full 61-byte reply at step 81 moves on only when byte 4 is 44.
-                    if ((cmd_index == 81) && (args.data[4] == 0x44))
+                    // A full 61-byte reply at step 0x51 moves on only when byte 4 is 44.
+                    if ((cmd_index == 0x51) && (args.data[4] == 0x44))
                     {
                         cmd_index++;
                     }
                 }
-                else if ((cmd_index != 82) || (args.data[2] != 0x3d) || (args.data[3] != 0))
+                else if ((cmd_index != 0x52) || (args.data[2] != 0x3d) || (args.data[3] != 0))
                 {
-                    // A short reply at step 82 goes to 86 or 88 depending on the mode.
-                    if ((cmd_index == 82) && (args.data[2] < 0x3d))
+                    // A short reply at step 0x52 goes to 0x56 or 0x58 depending on the mode.
+                    if ((cmd_index == 0x52) && (args.data[2] < 0x3d))
                     {
                         if (isC0112 == 1)
                         {
-                            cmd_index = 86;
+                            cmd_index = 0x56;
                         }
                         else
                         {
-                            cmd_index = 88;
+                            cmd_index = 0x58;
                         }
                     }
                 }
@@ -526,17 +526,17 @@ namespace UsbLibrary
                     break;
                 case 8:
                 case 9:
-                case 10:
-                case 11:
-                case 12:
-                case 13:
-                case 14:
-                case 15:
+                case 0x0a:
+                case 0x0b:
+                case 0x0c:
+                case 0x0d:
+                case 0x0e:
+                case 0x0f:
                 case 0x10:
                 case 0x11:
                 case 0x12:
                 case 0x13:
-                case 20:
+                case 0x14:
                 case 0x15:
                 case 0x16:
                 case 0x17:
@@ -546,7 +546,7 @@ namespace UsbLibrary
                 case 0x1b:
                 case 0x1c:
                 case 0x1d:
-                case 30:
+                case 0x1e:
                 case 0x1f:
                 case 0x20:
                 case 0x21:
@@ -556,7 +556,7 @@ namespace UsbLibrary
                 case 0x25:
                 case 0x26:
                 case 0x27:
-                case 40:
+                case 0x28:
                 case 0x29:
                 case 0x2a:
                 case 0x2b:
@@ -571,7 +571,7 @@ namespace UsbLibrary
                     break;
                 case 0x30:
                 case 0x31:
-                case 50:
+                case 0x32:
                 case 0x33:
                 case 0x34:
                 case 0x35:
@@ -581,7 +581,7 @@ namespace UsbLibrary
                 case 0x39:
                 case 0x3a:
                 case 0x3b:
-                case 60:
+                case 0x3c:
                 case 0x3d:
                 case 0x3e:
                 case 0x3f:
@@ -595,7 +595,7 @@ namespace UsbLibrary
                 case 0x45:
                     this.send("00 " + IntTo2byteHex(cmd_index) + " 06 00 69 00 01 00 01 " + IntTo2byteHex(cmd_index - 6));
                     break;
-                case 70:
+                case 0x46:
                     this.send("00 07 04 03 01 04 04");
                     break;
                 case 0x47:
@@ -619,8 +619,8 @@ namespace UsbLibrary
                 case 0x4d:
                     this.send("00 4e 07 00 44 00 02 00 01 15 d8");
                     break;
-                case 80:
-                    // Both step 80 and step 0x56 reset the counters and pin before starting their
+                case 0x50:
+                    // Both step 0x50 and step 0x56 reset the counters and pin before starting their
                     // own branch.
                     isC0112 = 1;
                     feCount = 0;
@@ -657,7 +657,7 @@ namespace UsbLibrary
                     this.send("00 d3 0a 00 44 00 05 00 00 c1 01 d5 07 80");
                     break;
 
-                case 120:
+                case 0x78:
                     this.send("00 e2 21 00 44 00 1c 00 00 c1 01 d5 07 " + IntTo2byteHex(pin) + " 05 20 06 0f 75 72 6e 3a 6e 66 63 3a 73 6e 3a 73 6e 65 70 02 02 00 78");
                     break;
 
@@ -673,7 +673,7 @@ namespace UsbLibrary
                     this.send("00 19 0c 00 44 00 07 00 00 c1 01 d4 06 00 00 00");
                     break;
 
-                case 130:
+                case 0x82:
                     this.send("00 1a 06 00 44 00 01 04 00 c2");
                     break;
 
@@ -693,7 +693,7 @@ namespace UsbLibrary
                     this.send("00 1e 06 00 44 00 01 04 00 c2");
                     break;
 
-                case 140:
+                case 0x8c:
                     this.send("00 1f 0c 00 44 00 07 00 00 c1 01 d4 06 03 00 00");
                     break;
 
