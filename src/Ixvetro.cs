@@ -981,9 +981,9 @@ namespace UsbLibrary
             {
                 num = value & 15;
                 if (num > 9)      //计算10-15的字符
-                    ch = (char)((num - 10) + 0x61);
+                    ch = (char)((num - 10) + 'a');
                 else
-                    ch = (char)(num + 0x30);
+                    ch = (char)(num + '0');
                 str = str + ch;
             }
             if (str == "")
@@ -1001,35 +1001,32 @@ namespace UsbLibrary
         /// </summary>
         private int HexToInt(int val1, int val2)
         {
-            int rs = 0;
-
-            if ((val1 >= 0x61 && val1 <= 0x66))
+            if ((val1 >= 'a' && val1 <= 'f'))
             {
-                val1 = 10 + (val1 - 0x61);
+                val1 = 10 + (val1 - 'a');
             }
-            else if ((val1 >= 0x41 && val1 <= 0x46))
+            else if ((val1 >= 'A' && val1 <= 'F'))
             {
-                val1 = 10 + (val1 - 0x41);
+                val1 = 10 + (val1 - 'A');
             }
-            else if (val1 >= 0x30 && val1 <= 0x39)
+            else if (val1 >= '0' && val1 <= '9')
             {
-                val1 = val1 - 0x30;
+                val1 = val1 - '0';
             }
 
-            if ((val2 >= 0x61) && (val2 <= 0x66))
+            if ((val2 >= 'a') && (val2 <= 'f'))
             {
-                val2 = 10 + (val2 - 0x61);
+                val2 = 10 + (val2 - 'a');
             }
-            else if ((val2 >= 0x41) && (val2 <= 0x46))
+            else if ((val2 >= 'A') && (val2 <= 'F'))
             {
-                val2 = 10 + (val2 - 0x41);
+                val2 = 10 + (val2 - 'A');
             }
-            else if (val2 >= 0x30 && val2 <= 0x39)
+            else if (val2 >= '0' && val2 <= '9')
             {
-                val2 = val2 - 0x30;
+                val2 = val2 - '0';
             }
-            rs = (val1 << 8) + val2;
-            return rs;
+            return (val1 << 8) + val2;
         }
     }
 }
