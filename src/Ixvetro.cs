@@ -319,9 +319,9 @@ namespace UsbLibrary
                             // and the step only advances once the remainder reaches zero or below.
                             if (in_data_len < 0)
                             {
-                                in_data_len = (args.data[8]) & 0xff;
+                                in_data_len = args.data[8];
                             }
-                            in_data_len -= (args.data[2]) & 0xff;
+                            in_data_len -= args.data[2];
                             if (in_data_len <= 0)
                             {
                                 need = true;
@@ -375,7 +375,7 @@ namespace UsbLibrary
                     }
                     cmd_index++;
                 }
-                else if ((cmd_index == 0x51) && (args.data[2] < 61))
+                else if ((cmd_index == 0x51) && (args.data[2] < 0x3d))
                 {
                     if (args.data[6] == 0xfe)
                     {
