@@ -221,7 +221,7 @@ namespace UsbLibrary
                         // doTimer sends them back.
                         if (tag_type == 3 & args.data[2] == 0x0f)
                         {
-                            for (int i = 0x09; i < 0x11; i++)
+                            for (int i = 9; i < 17; i++)
                             {
                                 temp += " " + IntTo2byteHex(args.data[i]);
                             }
@@ -241,7 +241,7 @@ namespace UsbLibrary
                         // sequence then continues at 0x10b whether or not a card answered.
                         if (tag_type == 3 & args.data[2] == 0x0f)
                         {
-                            for (int i = 0x09; i < 0x11; i++)
+                            for (int i = 9; i < 17; i++)
                             {
                                 temp += IntTo2byteHex(args.data[i]);
                             }
@@ -258,7 +258,7 @@ namespace UsbLibrary
                         {
                             if (args.data[10] == 0x04)
                             {
-                                for (int i = 0x10; i < 0x14; i++)
+                                for (int i = 16; i < 20; i++)
                                 {
                                     temp += IntTo2byteHex(args.data[i]);
                                 }
@@ -365,7 +365,7 @@ namespace UsbLibrary
 
                         if (tag_type == 3 & args.data[2] == 0x10)
                         {
-                            for (int i = 0x0c; i < 0x14; i++)
+                            for (int i = 12; i < 20; i++)
                             {
                                 temp += IntTo2byteHex(args.data[i]);
                             }
@@ -404,7 +404,7 @@ namespace UsbLibrary
                         if (args.data[6] == 0x00)
                         {
                             // The reply length in byte 2 picks the next step. Lengths 0b and 0f
-                            // carry a value in byte 0x0c that is used as pin in later commands.
+                            // carry a value in byte 12 that is used as pin in later commands.
                             if (args.data[2] == 0x24 || args.data[2] == 0x23)
                             {
                                 pin = 0;
@@ -420,7 +420,7 @@ namespace UsbLibrary
                             }
                             else if (args.data[2] == 0x0b)
                             {
-                                pin = args.data[0x0c];
+                                pin = args.data[12];
                                 if (isC0112 == 1)
                                 {
                                     // The first 0b reply while there is no signal sets FIND and
@@ -451,7 +451,7 @@ namespace UsbLibrary
                             }
                             else if (args.data[2] == 0x0f)
                             {
-                                pin = args.data[0x0c];
+                                pin = args.data[12];
                                 if (isC0112 == 1)
                                 {
                                     cmd_index = 0x70;
